@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
 using System.Collections;
+using System.Globalization;
 using Newtonsoft.Json;
 
 /// <summary>
@@ -170,10 +171,14 @@ public class BoxManager : MonoBehaviour
             yield return getRequest15.SendWebRequest();
 
             // Check for errors
-            if (getRequest5.result != UnityWebRequest.Result.Success)
+            var failedRequest = System.Array.Find(new[] { getRequest1, getRequest2, getRequest3, getRequest4, getRequest5,
+                getRequest6, getRequest7, getRequest8, getRequest9, getRequest10,
+                getRequest11, getRequest12, getRequest13, getRequest14, getRequest15 },
+                request => request.result != UnityWebRequest.Result.Success);
+            if (failedRequest != null)
             {
                 // When this branch runs, no box is moved or recoloured for this step.
-                Debug.LogError(getRequest5.error);
+                Debug.LogError(failedRequest.error);
             }
             else
             {
@@ -181,7 +186,7 @@ public class BoxManager : MonoBehaviour
                 // Server x_cor maps to world X and y_cor maps to world Z. Height always comes from
                 // this manager's own transform, so every box sits at the same Y. float.Parse
                 // throws on a null or non-numeric value, and that ends the coroutine.
-                Vector3 location1 = new Vector3(float.Parse(statusBox1.x_cor), transform.position.y, float.Parse(statusBox1.y_cor));
+                Vector3 location1 = new Vector3(float.Parse(statusBox1.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox1.y_cor, CultureInfo.InvariantCulture));
 
                 // Exact, case-sensitive match on the text "False". Any other value, including null
                 // or "false", takes the else branch.
@@ -202,7 +207,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 1.
                 var statusBox2 = JsonConvert.DeserializeObject<StatusBox>(getRequest2.downloadHandler.text);
-                Vector3 location2 = new Vector3(float.Parse(statusBox2.x_cor), transform.position.y, float.Parse(statusBox2.y_cor));
+                Vector3 location2 = new Vector3(float.Parse(statusBox2.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox2.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox2.binded == "False"){
                     box2.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -219,7 +224,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 2.
                 var statusBox3 = JsonConvert.DeserializeObject<StatusBox>(getRequest3.downloadHandler.text);
-                Vector3 location3 = new Vector3(float.Parse(statusBox3.x_cor), transform.position.y, float.Parse(statusBox3.y_cor));
+                Vector3 location3 = new Vector3(float.Parse(statusBox3.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox3.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox3.binded == "False"){
                     box3.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -236,7 +241,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 3.
                 var statusBox4 = JsonConvert.DeserializeObject<StatusBox>(getRequest4.downloadHandler.text);
-                Vector3 location4 = new Vector3(float.Parse(statusBox4.x_cor), transform.position.y, float.Parse(statusBox4.y_cor));
+                Vector3 location4 = new Vector3(float.Parse(statusBox4.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox4.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox4.binded == "False"){
                     box4.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -251,7 +256,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 4.
                 var statusBox5 = JsonConvert.DeserializeObject<StatusBox>(getRequest5.downloadHandler.text);
-                Vector3 location5 = new Vector3(float.Parse(statusBox5.x_cor), transform.position.y, float.Parse(statusBox5.y_cor));
+                Vector3 location5 = new Vector3(float.Parse(statusBox5.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox5.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox5.binded == "False"){
                     box5.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -267,7 +272,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 5.
                 var statusBox6 = JsonConvert.DeserializeObject<StatusBox>(getRequest6.downloadHandler.text);
-                Vector3 location6 = new Vector3(float.Parse(statusBox6.x_cor), transform.position.y, float.Parse(statusBox6.y_cor));
+                Vector3 location6 = new Vector3(float.Parse(statusBox6.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox6.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox6.binded == "False"){
                     box6.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -282,7 +287,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 6.
                 var statusBox7 = JsonConvert.DeserializeObject<StatusBox>(getRequest7.downloadHandler.text);
-                Vector3 location7 = new Vector3(float.Parse(statusBox7.x_cor), transform.position.y, float.Parse(statusBox7.y_cor));
+                Vector3 location7 = new Vector3(float.Parse(statusBox7.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox7.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox7.binded == "False"){
                     box7.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -296,7 +301,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 7.
                 var statusBox8 = JsonConvert.DeserializeObject<StatusBox>(getRequest8.downloadHandler.text);
-                Vector3 location8 = new Vector3(float.Parse(statusBox8.x_cor), transform.position.y, float.Parse(statusBox8.y_cor));
+                Vector3 location8 = new Vector3(float.Parse(statusBox8.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox8.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox8.binded == "False"){
                     box8.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -311,7 +316,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 8.
                 var statusBox9 = JsonConvert.DeserializeObject<StatusBox>(getRequest9.downloadHandler.text);
-                Vector3 location9 = new Vector3(float.Parse(statusBox9.x_cor), transform.position.y, float.Parse(statusBox9.y_cor));
+                Vector3 location9 = new Vector3(float.Parse(statusBox9.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox9.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox9.binded == "False"){
                     box9.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -326,7 +331,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 9.
                 var statusBox10 = JsonConvert.DeserializeObject<StatusBox>(getRequest10.downloadHandler.text);
-                Vector3 location10 = new Vector3(float.Parse(statusBox10.x_cor), transform.position.y, float.Parse(statusBox10.y_cor));
+                Vector3 location10 = new Vector3(float.Parse(statusBox10.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox10.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox10.binded == "False"){
                     box10.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -341,7 +346,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 10.
                 var statusBox11 = JsonConvert.DeserializeObject<StatusBox>(getRequest11.downloadHandler.text);
-                Vector3 location11 = new Vector3(float.Parse(statusBox11.x_cor), transform.position.y, float.Parse(statusBox11.y_cor));
+                Vector3 location11 = new Vector3(float.Parse(statusBox11.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox11.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox11.binded == "False"){
                     box11.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -356,7 +361,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 11.
                 var statusBox12 = JsonConvert.DeserializeObject<StatusBox>(getRequest12.downloadHandler.text);
-                Vector3 location12 = new Vector3(float.Parse(statusBox12.x_cor), transform.position.y, float.Parse(statusBox12.y_cor));
+                Vector3 location12 = new Vector3(float.Parse(statusBox12.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox12.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox12.binded == "False"){
                     box12.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -370,7 +375,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 12.
                 var statusBox13 = JsonConvert.DeserializeObject<StatusBox>(getRequest13.downloadHandler.text);
-                Vector3 location13 = new Vector3(float.Parse(statusBox13.x_cor), transform.position.y, float.Parse(statusBox13.y_cor));
+                Vector3 location13 = new Vector3(float.Parse(statusBox13.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox13.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox13.binded == "False"){
                     box13.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -384,7 +389,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 13.
                 var statusBox14 = JsonConvert.DeserializeObject<StatusBox>(getRequest14.downloadHandler.text);
-                Vector3 location14 = new Vector3(float.Parse(statusBox14.x_cor), transform.position.y, float.Parse(statusBox14.y_cor));
+                Vector3 location14 = new Vector3(float.Parse(statusBox14.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox14.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox14.binded == "False"){
                     box14.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido
@@ -398,7 +403,7 @@ public class BoxManager : MonoBehaviour
 
                 // Same handling as box1, for id actualStep*15 + 14.
                 var statusBox15 = JsonConvert.DeserializeObject<StatusBox>(getRequest15.downloadHandler.text);
-                Vector3 location15 = new Vector3(float.Parse(statusBox15.x_cor), transform.position.y, float.Parse(statusBox15.y_cor));
+                Vector3 location15 = new Vector3(float.Parse(statusBox15.x_cor, CultureInfo.InvariantCulture), transform.position.y, float.Parse(statusBox15.y_cor, CultureInfo.InvariantCulture));
 
                 if(statusBox15.binded == "False"){
                     box15.GetComponent<Renderer>().material.color = new Color(100f, 50f, 0f); // Rojo cuando esta distruido

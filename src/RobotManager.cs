@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class RobotManager : MonoBehaviour
 {
@@ -179,9 +180,14 @@ public class RobotManager : MonoBehaviour
             UnityWebRequest getBoxRequest15 = CreateGetRequest(uriBox15, RequestType.GET);
             yield return getBoxRequest15.SendWebRequest();
 
-            //if the last robot request has failed the error will be displayed in the console
-            if (getRequest5.result != UnityWebRequest.Result.Success) {
-                Debug.LogError(getRequest5.error);
+            //if any request has failed its error will be displayed in the console, and nothing moves
+            var failedRequest = System.Array.Find(new[] { getRequest1, getRequest2, getRequest3, getRequest4, getRequest5,
+                getBoxRequest1, getBoxRequest2, getBoxRequest3, getBoxRequest4, getBoxRequest5,
+                getBoxRequest6, getBoxRequest7, getBoxRequest8, getBoxRequest9, getBoxRequest10,
+                getBoxRequest11, getBoxRequest12, getBoxRequest13, getBoxRequest14, getBoxRequest15 },
+                request => request.result != UnityWebRequest.Result.Success);
+            if (failedRequest != null) {
+                Debug.LogError(failedRequest.error);
             }
             else {
                 //Apply the new position to the robot
@@ -189,7 +195,7 @@ public class RobotManager : MonoBehaviour
                 // The server's y_cor goes on Unity's z axis, and height is fixed at one unit below
                 // this object. For example, x_cor "3" and y_cor "7", with this object at height 1,
                 // give (3, 0, 7).
-                var posit = new Vector3(float.Parse(st1.x_cor), transform.position.y - 1, float.Parse(st1.y_cor));
+                var posit = new Vector3(float.Parse(st1.x_cor, CultureInfo.InvariantCulture), transform.position.y - 1, float.Parse(st1.y_cor, CultureInfo.InvariantCulture));
                 // Only the exact string "False" counts as not carrying. Any other value, including
                 // "false" or a missing cargo field, takes the carrying colour.
                 if (st1.cargo == "False"){
@@ -203,7 +209,7 @@ public class RobotManager : MonoBehaviour
                 robot1.transform.position = posit;
 
                 StatusRobot st2 = JsonConvert.DeserializeObject<StatusRobot>(getRequest2.downloadHandler.text);
-                var posit2 = new Vector3(float.Parse(st2.x_cor), transform.position.y - 1, float.Parse(st2.y_cor));
+                var posit2 = new Vector3(float.Parse(st2.x_cor, CultureInfo.InvariantCulture), transform.position.y - 1, float.Parse(st2.y_cor, CultureInfo.InvariantCulture));
                 
                 if (st2.cargo == "False"){
                     robot2.GetComponent<Renderer>().material.color = new Color(0, 0, 0);
@@ -213,7 +219,7 @@ public class RobotManager : MonoBehaviour
                 robot2.transform.position = posit2;
 
                 StatusRobot st3 = JsonConvert.DeserializeObject<StatusRobot>(getRequest3.downloadHandler.text);
-                var posit3 = new Vector3(float.Parse(st3.x_cor), transform.position.y - 1, float.Parse(st3.y_cor));
+                var posit3 = new Vector3(float.Parse(st3.x_cor, CultureInfo.InvariantCulture), transform.position.y - 1, float.Parse(st3.y_cor, CultureInfo.InvariantCulture));
                 if (st3.cargo == "False"){
                     robot3.GetComponent<Renderer>().material.color = new Color(0, 0, 0);
                 }else {
@@ -222,7 +228,7 @@ public class RobotManager : MonoBehaviour
                 robot3.transform.position = posit3;
 
                 StatusRobot st4 = JsonConvert.DeserializeObject<StatusRobot>(getRequest4.downloadHandler.text);
-                var posit4 = new Vector3(float.Parse(st4.x_cor), transform.position.y - 1, float.Parse(st4.y_cor));
+                var posit4 = new Vector3(float.Parse(st4.x_cor, CultureInfo.InvariantCulture), transform.position.y - 1, float.Parse(st4.y_cor, CultureInfo.InvariantCulture));
                 if (st4.cargo == "False"){
                     robot4.GetComponent<Renderer>().material.color = new Color(0, 0, 0);
                 }else {
@@ -231,7 +237,7 @@ public class RobotManager : MonoBehaviour
                 robot4.transform.position = posit4;
 
                 StatusRobot st5 = JsonConvert.DeserializeObject<StatusRobot>(getRequest5.downloadHandler.text);
-                var posit5 = new Vector3(float.Parse(st5.x_cor), transform.position.y - 1, float.Parse(st5.y_cor));
+                var posit5 = new Vector3(float.Parse(st5.x_cor, CultureInfo.InvariantCulture), transform.position.y - 1, float.Parse(st5.y_cor, CultureInfo.InvariantCulture));
                 if (st5.cargo == "False"){
                     robot5.GetComponent<Renderer>().material.color = new Color(0, 0, 0);
                 }else {
@@ -245,63 +251,63 @@ public class RobotManager : MonoBehaviour
                 print(box1Data);
                 StatusBox stb1 = JsonConvert.DeserializeObject<StatusBox>(box1Data);
                 // Boxes are placed two units below this object, one unit lower than the robots.
-                var box1Posit = new Vector3(float.Parse(stb1.x_cor), transform.position.y - 2, float.Parse(stb1.y_cor));
+                var box1Posit = new Vector3(float.Parse(stb1.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb1.y_cor, CultureInfo.InvariantCulture));
                 box1.transform.position = box1Posit;
 
                 StatusBox stb2 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest2.downloadHandler.text);
-                var posB2 = new Vector3(float.Parse(stb2.x_cor), transform.position.y - 2, float.Parse(stb2.y_cor));
+                var posB2 = new Vector3(float.Parse(stb2.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb2.y_cor, CultureInfo.InvariantCulture));
                 box2.transform.position = posB2;
 
                 StatusBox stb3 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest3.downloadHandler.text);
-                var posB3 = new Vector3(float.Parse(stb3.x_cor), transform.position.y - 2, float.Parse(stb3.y_cor));
+                var posB3 = new Vector3(float.Parse(stb3.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb3.y_cor, CultureInfo.InvariantCulture));
                 box3.transform.position = posB3;
 
                 StatusBox stb4 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest4.downloadHandler.text);
-                var posB4 = new Vector3(float.Parse(stb4.x_cor), transform.position.y - 2, float.Parse(stb4.y_cor));
+                var posB4 = new Vector3(float.Parse(stb4.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb4.y_cor, CultureInfo.InvariantCulture));
                 box4.transform.position = posB4;
 
                 StatusBox stb5 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest5.downloadHandler.text);
-                var posB5 = new Vector3(float.Parse(stb5.x_cor), transform.position.y - 2, float.Parse(stb5.y_cor));
+                var posB5 = new Vector3(float.Parse(stb5.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb5.y_cor, CultureInfo.InvariantCulture));
                 box5.transform.position = posB5;
 
                 StatusBox stb6 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest6.downloadHandler.text);
-                var posB6 = new Vector3(float.Parse(stb6.x_cor), transform.position.y - 2, float.Parse(stb6.y_cor));
+                var posB6 = new Vector3(float.Parse(stb6.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb6.y_cor, CultureInfo.InvariantCulture));
                 box6.transform.position = posB6;
 
                 StatusBox stb7 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest7.downloadHandler.text);
-                var posB7 = new Vector3(float.Parse(stb7.x_cor), transform.position.y - 2, float.Parse(stb7.y_cor));
+                var posB7 = new Vector3(float.Parse(stb7.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb7.y_cor, CultureInfo.InvariantCulture));
                 box7.transform.position = posB7;
 
                 StatusBox stb8 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest8.downloadHandler.text);
-                var posB8 = new Vector3(float.Parse(stb8.x_cor), transform.position.y - 2, float.Parse(stb8.y_cor));
+                var posB8 = new Vector3(float.Parse(stb8.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb8.y_cor, CultureInfo.InvariantCulture));
                 box8.transform.position = posB8;
 
                 StatusBox stb9 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest9.downloadHandler.text);
-                var posB9 = new Vector3(float.Parse(stb9.x_cor), transform.position.y - 2, float.Parse(stb9.y_cor));
+                var posB9 = new Vector3(float.Parse(stb9.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb9.y_cor, CultureInfo.InvariantCulture));
                 box9.transform.position = posB9;
 
                 StatusBox stb10 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest10.downloadHandler.text);
-                var posB10 = new Vector3(float.Parse(stb10.x_cor), transform.position.y - 2, float.Parse(stb10.y_cor));
+                var posB10 = new Vector3(float.Parse(stb10.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb10.y_cor, CultureInfo.InvariantCulture));
                 box10.transform.position = posB10;
 
                 StatusBox stb11 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest11.downloadHandler.text);
-                var posB11 = new Vector3(float.Parse(stb11.x_cor), transform.position.y - 2, float.Parse(stb11.y_cor));
+                var posB11 = new Vector3(float.Parse(stb11.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb11.y_cor, CultureInfo.InvariantCulture));
                 box11.transform.position = posB11;
 
                 StatusBox stb12 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest12.downloadHandler.text);
-                var posB12 = new Vector3(float.Parse(stb12.x_cor), transform.position.y - 2, float.Parse(stb12.y_cor));
+                var posB12 = new Vector3(float.Parse(stb12.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb12.y_cor, CultureInfo.InvariantCulture));
                 box12.transform.position = posB12;
 
                 StatusBox stb13 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest13.downloadHandler.text);
-                var posB13 = new Vector3(float.Parse(stb13.x_cor), transform.position.y - 2, float.Parse(stb13.y_cor));
+                var posB13 = new Vector3(float.Parse(stb13.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb13.y_cor, CultureInfo.InvariantCulture));
                 box13.transform.position = posB13;
 
                 StatusBox stb14 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest14.downloadHandler.text);
-                var posB14 = new Vector3(float.Parse(stb14.x_cor), transform.position.y - 2, float.Parse(stb14.y_cor));
+                var posB14 = new Vector3(float.Parse(stb14.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb14.y_cor, CultureInfo.InvariantCulture));
                 box14.transform.position = posB14;
 
                 StatusBox stb15 = JsonConvert.DeserializeObject<StatusBox>(getBoxRequest15.downloadHandler.text);
-                var posB15 = new Vector3(float.Parse(stb15.x_cor), transform.position.y - 2, float.Parse(stb15.y_cor));
+                var posB15 = new Vector3(float.Parse(stb15.x_cor, CultureInfo.InvariantCulture), transform.position.y - 2, float.Parse(stb15.y_cor, CultureInfo.InvariantCulture));
                 box15.transform.position = posB15;
             }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -45,7 +46,7 @@ public class SceneTests
     [Fact]
     public void BoxManagerShowsFifteenRobotRecordsARound()
     {
-        RunTwoRounds("BoxManager", Records(30, 0), 1f, 0.8f, (name, sceneObject, round) =>
+        RunTwoRounds("BoxManager", Records(40, 0), 1f, 0.8f, (name, sceneObject, round) =>
         {
             var id = round * 15 + int.Parse(name["box".Length..]) - 1;
             AssertAt(sceneObject, id, Scene.Height);
@@ -54,17 +55,31 @@ public class SceneTests
     }
 
     // Serves the records, runs the script's scene for the first round and checks every scene
-    // object, then for the second round and checks them again.
+    // object, then for the second round and checks them again. The records run out part way
+    // through the third round, so it moves nothing. All this on a machine whose decimal separator
+    // is a comma, while the server sends dots.
     static void RunTwoRounds(string scriptName, JsonNode records, float firstRound, float secondRound, Action<string, GameObject, int> check)
     {
-        using var server = SimServer.Start(records);
-        var (script, objects) = Scene.Build(scriptName);
-        Scene.Run(script, firstRound);
-        foreach (var (name, sceneObject) in objects)
-            check(name, sceneObject, 0);
-        Scene.Run(script, secondRound);
-        foreach (var (name, sceneObject) in objects)
-            check(name, sceneObject, 1);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            using var server = SimServer.Start(records);
+            var (script, objects) = Scene.Build(scriptName);
+            Scene.Run(script, firstRound);
+            foreach (var (name, sceneObject) in objects)
+                check(name, sceneObject, 0);
+            Scene.Run(script, secondRound);
+            foreach (var (name, sceneObject) in objects)
+                check(name, sceneObject, 1);
+            Scene.Run(script, secondRound);
+            foreach (var (name, sceneObject) in objects)
+                check(name, sceneObject, 1);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     static JsonNode Records(int robots, int boxes) => new JsonObject
@@ -75,7 +90,7 @@ public class SceneTests
 
     static JsonNode Record(int id) => new JsonObject
     {
-        ["x_cor"] = id.ToString(),
+        ["x_cor"] = id + ".5",
         ["y_cor"] = (2 * id).ToString(),
         ["cargo"] = Flag(id),
         ["binded"] = Flag(id),
@@ -84,7 +99,7 @@ public class SceneTests
     static string Flag(int id) => id % 2 == 0 ? "False" : "True";
 
     static void AssertAt(GameObject sceneObject, int id, float height) =>
-        Assert.Equal(new Vector3(id, height, 2 * id), sceneObject.transform.position);
+        Assert.Equal(new Vector3(id + 0.5f, height, 2 * id), sceneObject.transform.position);
 
     static Color ColourOf(GameObject sceneObject) => sceneObject.GetComponent<Renderer>().material.color;
 }
