@@ -57,9 +57,6 @@ public class BoxManager : MonoBehaviour
 
         webRequest.SetRequestHeader("Content-type", "application/json");
 
-        // Process JSON response data
-        var data = JsonConvert.DeserializeObject<StatusBox>(webRequest.downloadHandler.text);
-
         return webRequest;
     }
 

@@ -90,8 +90,6 @@ public class RobotManager : MonoBehaviour
         // from the buffer set just above.
         request.SetRequestHeader("Content-type", "application/json");
 
-        StatusRobot readStatus = JsonConvert.DeserializeObject<StatusRobot>(request.downloadHandler.text);
-
         return request;
     }
 
