@@ -30,7 +30,7 @@ public class SceneTests
     [Fact]
     public void RobotManagerShowsFiveRobotsAndFifteenBoxesARound()
     {
-        RunTwoRounds("RobotManager", Records(15, 45), 0.8f, 0.6f, (name, sceneObject, round) =>
+        RunThreeRounds("RobotManager", Records(15, 45), 0.8f, 0.6f, (name, sceneObject, round) =>
         {
             if (name.StartsWith("robot"))
             {
@@ -46,7 +46,7 @@ public class SceneTests
     [Fact]
     public void BoxManagerShowsFifteenRobotRecordsARound()
     {
-        RunTwoRounds("BoxManager", Records(40, 0), 1f, 0.8f, (name, sceneObject, round) =>
+        RunThreeRounds("BoxManager", Records(40, 0), 1f, 0.8f, (name, sceneObject, round) =>
         {
             var id = round * 15 + int.Parse(name["box".Length..]) - 1;
             AssertAt(sceneObject, id, Scene.Height);
@@ -58,7 +58,7 @@ public class SceneTests
     // object, then for the second round and checks them again. The records run out part way
     // through the third round, so it moves nothing. All this on a machine whose decimal separator
     // is a comma, while the server sends dots.
-    static void RunTwoRounds(string scriptName, JsonNode records, float firstRound, float secondRound, Action<string, GameObject, int> check)
+    static void RunThreeRounds(string scriptName, JsonNode records, float firstRound, float secondRound, Action<string, GameObject, int> check)
     {
         var culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("de-DE");
